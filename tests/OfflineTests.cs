@@ -178,8 +178,10 @@ public class OfflineTests : GameTest
         Assert.Equal("AimCamera", Cinemachine.CinemachineVirtualCamera.Live.gameObject.name);
         Assert.True(UI.aimImage.gameObject.activeSelf);
         Assert.InRange(UI.aimTimerImage.fillAmount, 0.05f, 0.2f);
+        // Nothing ahead in the left lane; then level with the flying enemy ahead
+        Place(-4, 40, 1.5f);
+        Do("wait 0.04");
         Assert.Equal(Color.white, UI.aimImage.color);
-        // Level with the flying enemy ahead
         Place(4, 40, 1.5f);
         Do("wait 0.04");
         Assert.Equal(Color.yellow, UI.aimImage.color);

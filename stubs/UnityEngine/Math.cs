@@ -13,8 +13,6 @@ namespace UnityEngine
             x = pX;
             y = pY;
         }
-
-        public override string ToString() => $"({x:F2}, {y:F2})";
     }
 
     public struct Vector3
@@ -196,8 +194,6 @@ namespace UnityEngine
             float vLength = MathF.Sqrt(vQ.x * vQ.x + vQ.y * vQ.y + vQ.z * vQ.z + vQ.w * vQ.w);
             return new Quaternion(vQ.x / vLength, vQ.y / vLength, vQ.z / vLength, vQ.w / vLength);
         }
-
-        public override string ToString() => eulerAngles.ToString();
     }
 
     public static class Mathf

@@ -146,7 +146,6 @@ namespace UnityEngine
         public void SetFloat(string pName, float pValue) => _parameters[pName] = pValue;
         public void SetBool(string pName, bool pValue) => _parameters[pName] = pValue;
         public void SetTrigger(string pName) => _parameters[pName] = true;
-        public float GetFloat(string pName) => _parameters.TryGetValue(pName, out object vValue) ? (float)vValue : 0;
     }
 
     public class Camera : Behaviour
