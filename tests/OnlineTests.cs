@@ -163,6 +163,6 @@ public class OnlineTests : GameTest
 
         Assert.True(PhotonNetwork.LocalPlayer.IsMasterClient);
         Assert.Equal("Hub", SceneManagerHelper.ActiveSceneName);
-        Assert.Empty(Object.FindObjectsOfType<PhotonView>().Where(v => v.GetComponent<SonicController>() && !v.IsMine));
+        Assert.DoesNotContain(Object.FindObjectsOfType<PhotonView>(), v => v.GetComponent<SonicController>() && !v.IsMine);
     }
 }
