@@ -183,8 +183,6 @@ namespace UnityEngine
             return vFound;
         }
 
-        internal static IEnumerable<Behaviour> Behaviours(GameObject pRoot) => Components<Behaviour>(pRoot);
-
         // Every component of a hierarchy, inactive ones too
         public static List<T> Components<T>(GameObject pRoot)
         {

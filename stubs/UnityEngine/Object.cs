@@ -128,7 +128,7 @@ namespace UnityEngine
             if (vWasActive && !activeInHierarchy)
             {
                 // Deactivating stops the coroutines and updates below it
-                foreach (Behaviour vBehaviour in Engine.Behaviours(this))
+                foreach (Behaviour vBehaviour in Engine.Components<Behaviour>(this))
                 {
                     if (vBehaviour is MonoBehaviour vMono)
                         vMono.StopAllCoroutines();
@@ -138,7 +138,7 @@ namespace UnityEngine
             }
             else if (!vWasActive && activeInHierarchy)
             {
-                foreach (Behaviour vBehaviour in Engine.Behaviours(this))
+                foreach (Behaviour vBehaviour in Engine.Components<Behaviour>(this))
                     if (vBehaviour._awoken && vBehaviour.enabled)
                         Engine.Send(vBehaviour, "OnEnable");
                 Engine.WakeAll();
