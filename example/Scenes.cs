@@ -105,9 +105,9 @@ public static class Scenes
         GameObject vBlock = Make(pName, pParent, pPosition);
         vBlock.transform.localScale = pScale;
         vBlock.tag = pTag ?? vBlock.tag;
-        vBlock.AddComponent<Renderer>().sharedMaterials = new Material[pMaterials];
+        Material[] vMaterials = vBlock.AddComponent<Renderer>().sharedMaterials = new Material[pMaterials];
         for (int i = 0; i < pMaterials; i++)
-            vBlock.GetComponent<Renderer>().sharedMaterials[i] = new Material { name = pName };
+            vMaterials[i] = new Material { name = pName };
         if (pTrigger.HasValue)
             Box(vBlock, pTrigger.Value, Vector3.one);
         return vBlock;

@@ -40,4 +40,5 @@ public abstract class GameTest : IDisposable
     protected static T Find<T>(string pName) where T : Component => Host.Find<T>(pName);
     protected static string Text(string pName) => Find<TMP_Text>(pName).text;
     protected static GameObject Player => SonicController.LocalPlayerInstance;
+    protected static UIManager UI => UnityEngine.Object.FindObjectOfType<UIManager>();
 }

@@ -8,7 +8,6 @@ using Xunit;
 public class OfflineTests : GameTest
 {
     static CameraManager Cameras => Object.FindObjectOfType<CameraManager>();
-    static UIManager UI => Object.FindObjectOfType<UIManager>();
     static Vector3 Position => Player.transform.position;
 
     static void Hub(string pName = "Ann")

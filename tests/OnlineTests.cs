@@ -7,7 +7,6 @@ using Xunit;
 // The online jobs, from the start with the stand-in game server and the `remote` commands
 public class OnlineTests : GameTest
 {
-    static UIManager UI => Object.FindObjectOfType<UIManager>();
     static string[] RoomButtons => Object.FindObjectsOfType<UIRoomButton>().Select(b => b.roomNameText.text + " " + b.roomPlayerText.text).ToArray();
 
     static void Lobby()
