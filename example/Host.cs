@@ -53,6 +53,9 @@ public static class Host
                 case "remote" when vWords[1] == "join":
                     GameServer.RemoteJoin();
                     break;
+                case "remote" when vWords[1] == "result":
+                    GameServer.RemoteResult(vWords.Length > 2 ? Number(vWords[2]) : null);
+                    break;
                 case "remote" when vWords[1] == "leave":
                     GameServer.RemoteLeave();
                     break;
@@ -60,7 +63,7 @@ public static class Host
                     Application.Quit();
                     break;
                 default:
-                    Console.WriteLine("Commands: click NAME, type NAME TEXT, hold INPUT VALUE, wait SECONDS, show, remote room NAME PLAYERS MAX [SCENE], remote join, remote leave, quit");
+                    Console.WriteLine("Commands: click NAME, type NAME TEXT, hold INPUT VALUE, wait SECONDS, show, remote room NAME PLAYERS MAX [SCENE], remote join, remote result [SECONDS], remote leave, quit");
                     break;
             }
         }
@@ -102,12 +105,22 @@ public static class Host
         Console.WriteLine("Nothing to click: " + pName);
     }
 
+    // A material's colour, with its emission colour and texture where set
+    static string Look(Material pMaterial)
+    {
+        Color vEmission = pMaterial.GetColor("_EmissionColor");
+        return $", {pMaterial.color}" + (vEmission.Equals(Color.black) ? "" : $" emission {vEmission}") + (pMaterial.mainTexture ? " texture " + pMaterial.mainTexture.name : "");
+    }
+
     static void Show()
     {
         Console.WriteLine("Scene: " + SceneManager.GetActiveScene().name);
-        Console.WriteLine("Camera: " + CinemachineVirtualCamera.Live?.gameObject.name);
+        CinemachineVirtualCamera vLive = CinemachineVirtualCamera.Live;
+        Console.WriteLine($"Camera: {vLive?.gameObject.name}, field of view {vLive?.m_Lens.FieldOfView}");
         foreach (Renderer vRenderer in Object.FindObjectsOfType<Renderer>())
-            Console.WriteLine($"  {vRenderer.gameObject.name} at {vRenderer.transform.position}");
+            Console.WriteLine($"  {vRenderer.gameObject.name} at {vRenderer.transform.position}" + string.Concat(vRenderer.sharedMaterials.Select(Look)));
+        foreach (ParticleSystem vSystem in Object.FindObjectsOfType<ParticleSystem>().Where(p => p.isPlaying))
+            Console.WriteLine("  particles " + vSystem.gameObject.name);
         foreach (Component vText in Object.FindObjectsOfType<Component>().Where(c => TextOf(c) != null))
             Console.WriteLine($"  text {vText.gameObject.name}: {TextOf(vText)}");
         foreach (Image vImage in Object.FindObjectsOfType<Image>())

@@ -128,7 +128,7 @@ public class OnlineTests : GameTest
     {
         Race();
         // The other player's own client reports that it did not finish
-        Remote.RPC("CmdAddResults", RpcTarget.AllViaServer, "Remote", 0f, false);
+        Do("remote result");
         Player.transform.position = new Vector3(0, 0.5f, 110);
         Do("wait 0.1");
 

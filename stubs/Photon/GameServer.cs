@@ -1,7 +1,7 @@
 // Stand-in for the game's server that the networking library connects to. It runs inside this
 // program, with no socket and no address, and holds the rooms and the other clients, who run no
-// scripts here. Host-facing: RemoteRoom, RemoteJoin and RemoteLeave for the `remote` commands,
-// PlayerPrefab, RemoteArrived and Sent.
+// scripts here. Host-facing: RemoteRoom, RemoteJoin, RemoteResult and RemoteLeave for the `remote`
+// commands, PlayerPrefab, RemoteArrived and Sent.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,6 +15,8 @@ namespace Photon.Realtime
         static readonly List<Room> _rooms = new List<Room>();
         static readonly List<(int, Action)> _answers = new List<(int, Action)>();
         static readonly Dictionary<Player, string> _arrived = new Dictionary<Player, string>();
+        // The other players that sent a result since they arrived in this scene
+        static readonly HashSet<Player> _results = new HashSet<Player>();
         internal static readonly Dictionary<int, object[]> _sent = new Dictionary<int, object[]>();
 
         // The Resources path of the other players' character
@@ -29,6 +31,7 @@ namespace Photon.Realtime
             _rooms.Clear();
             _answers.Clear();
             _arrived.Clear();
+            _results.Clear();
             _sent.Clear();
         }
 
@@ -57,6 +60,7 @@ namespace Photon.Realtime
                 if (vPlayer == PhotonNetwork.LocalPlayer || (_arrived.TryGetValue(vPlayer, out string vScene) && vScene == vRoom.Scene))
                     continue;
                 _arrived[vPlayer] = vRoom.Scene;
+                _results.Remove(vPlayer);
                 GameObject vMarker = GameObject.FindGameObjectWithTag("Respawn");
                 Vector3 vSpawn = (vMarker ? vMarker.transform.position : new Vector3(0, 5, 0)) + Vector3.right * 2 * vPlayer.ActorNumber;
                 PhotonView vView = Engine.Find<PhotonView>(true).FirstOrDefault(v => v.Owner == vPlayer);
@@ -139,6 +143,18 @@ namespace Photon.Realtime
         public static void RemoteJoin()
         {
             PhotonNetwork._room?.AddPlayer();
+        }
+
+        // The next other player in this client's room with no result in this race sends one, as its own
+        // scripts would: finished in the seconds given, else not finished
+        public static void RemoteResult(float? pSeconds)
+        {
+            Player vPlayer = PhotonNetwork._room?.Players.FirstOrDefault(p => p != PhotonNetwork.LocalPlayer && _arrived.ContainsKey(p) && !_results.Contains(p));
+            PhotonView vView = Engine.Find<PhotonView>(true).FirstOrDefault(v => vPlayer != null && v.Owner == vPlayer);
+            if (vView == null)
+                return;
+            _results.Add(vPlayer);
+            vView.RPC("CmdAddResults", RpcTarget.AllViaServer, "Player " + vPlayer.ActorNumber, pSeconds ?? 0f, pSeconds != null);
         }
 
         // The room's master leaves, or where this client is master, the last other player
