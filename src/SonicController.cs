@@ -321,6 +321,7 @@ public class SonicController : MonoBehaviour, IPunObservable
     void CmdIsReady(bool pIsReady)
     {
         this.isReady = pIsReady;
+        this.hasFinished = false;
     }
 
     public void SetCheckpointManager(CheckpointManager pCheckpointManager)

@@ -141,6 +141,20 @@ public class OnlineTests : GameTest
     }
 
     [Fact]
+    public void ANonFinisherGetsARowInTheNextRaceToo()
+    {
+        Race();
+        Player.transform.position = new Vector3(0, 0.5f, 110);
+        Do("wait 0.1", "remote result", "wait 5.1", "click GreenHill", "wait 1.8");
+        Assert.Equal("GreenHill", SceneManagerHelper.ActiveSceneName);
+
+        // This time only the other player finishes
+        Do("remote result 5", "wait 60.1");
+        Assert.Equal("Cid", UI.playerResultUIArray[1].nameText.text);
+        Assert.Equal("", UI.playerResultUIArray[1].timeText.text);
+    }
+
+    [Fact]
     public void JoiningARaceSpectates()
     {
         Lobby();
