@@ -38,10 +38,12 @@ public class EnemyMoving : Enemy
         if (_photonView.IsMine)
         {
             // If contains children as path,
-            // or only has individual move,
+            // and has a speed to move along it,
             // start moving the enemy
-            if (pathRoot.childCount > 0 || speed >0)
+            if (pathRoot.childCount > 0 && speed >0)
             {
+                // A patrol left running from before a respawn would fight the new one.
+                StopAllCoroutines();
                 StartCoroutine(Moving());
             }
         }
@@ -56,6 +58,8 @@ public class EnemyMoving : Enemy
     {
         // add start position for start position
         int vStartIndex = startPath;
+        // The first lap starts at startPath; the next ones at child 0, where the last segment ends.
+        int vLapStartIndex = vStartIndex;
 
         // Teleports to the starting waypoint first, so startPath must be a valid child index of
         // pathRoot.
@@ -66,7 +70,7 @@ public class EnemyMoving : Enemy
         while (enemy.activeSelf)
         {
             // Start with startpath Index
-            for (int i = vStartIndex; i < pathRoot.childCount; i++)
+            for (int i = vLapStartIndex; i < pathRoot.childCount; i++)
             {
                 int vNextIndex = i + 1;
 
@@ -122,6 +126,8 @@ public class EnemyMoving : Enemy
 
                 enemy.transform.rotation = vFinalRotation;
             }
+
+            vLapStartIndex = 0;
         }
 
         // Set back to default start position and rotation to avoid bug

@@ -386,7 +386,7 @@ public class SonicController : MonoBehaviour, IPunObservable
 
         ManageAnimation();
 
-        if (transform.position.y < -100)
+        if (_photonView.IsMine && transform.position.y < -100)
         {
             Respawn();
         }
@@ -1201,11 +1201,11 @@ public class SonicController : MonoBehaviour, IPunObservable
         yield return new WaitForSeconds(0.1f);
         SetColor(_playerColor);
         yield return new WaitForSeconds(0.1f);
-        SetColor(_playerColor);
+        SetColor(Color.white);
         yield return new WaitForSeconds(0.1f);
         SetColor(_playerColor);
         yield return new WaitForSeconds(0.1f);
-        SetColor(_playerColor);
+        SetColor(Color.white);
         yield return new WaitForSeconds(0.1f);
         SetColor(_playerColor);
     }

@@ -62,27 +62,25 @@ public class SonicLauncher : MonoBehaviourPunCallbacks
     }
 
     /// <summary>
-    /// Photon passes only the rooms that changed. An entry flagged as removed deletes every button
-    /// whose label matches the room name; any other entry adds a new button.
+    /// Photon passes only the rooms that changed. Each entry deletes every button whose label
+    /// matches the room name; an entry not flagged as removed then adds a new button.
     /// </summary>
     public void RefreshRoomList(List<RoomInfo> pRoomList)
     {
         foreach (RoomInfo vRoom in pRoomList)
         {
-            if (vRoom.RemovedFromList)
+            // Walks backwards so RemoveAt does not shift the next unchecked button into the
+            // current index.
+            for (int i = _roomButtonList.Count - 1; i >= 0; i--)
             {
-                // Walks backwards so RemoveAt does not shift the next unchecked button into the
-                // current index.
-                for (int i = _roomButtonList.Count - 1; i >= 0; i--)
+                if (_roomButtonList[i].GetComponent<UIRoomButton>().roomNameText.text == vRoom.Name)
                 {
-                    if (_roomButtonList[i].GetComponent<UIRoomButton>().roomNameText.text == vRoom.Name)
-                    {
-                        Destroy(_roomButtonList[i]);
-                        _roomButtonList.RemoveAt(i);
-                    }
+                    Destroy(_roomButtonList[i]);
+                    _roomButtonList.RemoveAt(i);
                 }
             }
-            else
+
+            if (!vRoom.RemovedFromList)
             {
                 GameObject vRoomButton = Instantiate(roomButtonPrefab, roomButtonContainer);
                 vRoomButton.GetComponent<UIRoomButton>().SetRoom(vRoom.Name, vRoom.PlayerCount, vRoom.MaxPlayers);
@@ -146,6 +144,11 @@ public class SonicLauncher : MonoBehaviourPunCallbacks
     {
         PhotonNetwork.LeaveLobby();
         PhotonNetwork.Disconnect();
+
+        // The lobby lists every room again when it is joined next time.
+        foreach (GameObject vRoomButton in _roomButtonList)
+            Destroy(vRoomButton);
+        _roomButtonList.Clear();
 
         startMenu.SetActive(true);
         roomMenu.SetActive(false);

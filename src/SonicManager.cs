@@ -199,8 +199,7 @@ public class SonicManager : MonoBehaviourPunCallbacks, IInRoomCallbacks
         if (!SonicController.LocalPlayerInstance.GetComponent<SonicController>().hasFinished)
             SonicController.LocalPlayerInstance.GetComponent<SonicController>().ShowResults(false);
 
-        if (pIsLocalPlayer)
-            uiManager.ShowTimeLeft(false);
+        uiManager.ShowTimeLeft(false);
 
         // Results stay up for 5 seconds before the master loads the Hub for everyone.
         yield return new WaitForSeconds(5f);

@@ -287,6 +287,40 @@ public class OfflineTests : GameTest
         Assert.Equal(28, vMax, 2);
     }
 
+    // The longest move of the enemy in one frame, over that many frames
+    static float LongestStep(Transform pEnemy, int pFrames)
+    {
+        float vLongest = 0;
+        for (int i = 0; i < pFrames; i++)
+        {
+            Vector3 vBefore = pEnemy.position;
+            Engine.Frame();
+            vLongest = System.Math.Max(vLongest, Vector3.Distance(vBefore, pEnemy.position));
+        }
+        return vLongest;
+    }
+
+    [Fact]
+    public void PatrolRunsAloneAndLapsFromTheFirstWaypoint()
+    {
+        Race();
+        EnemyMoving vPatrol = Object.FindObjectOfType<EnemyMoving>();
+        Transform vEnemy = vPatrol.enemy.transform;
+
+        // Killed early in its lap, back before that lap would have ended: one patrol, no jumps
+        vPatrol.respawnDuration = 0;
+        vEnemy.GetComponent<EnemyCollision>().TakeDamage();
+        Do("wait 1.1");
+        Assert.True(vPatrol.enemy.activeSelf);
+        Assert.True(LongestStep(vEnemy, 300) < 0.07f);
+
+        // Started at the second waypoint, the next lap runs on from the first
+        vPatrol.startPath = 1;
+        vPatrol.StartMoving();
+        Assert.InRange(vEnemy.position.z, 27.9f, 28);
+        Assert.True(LongestStep(vEnemy, 300) < 0.07f);
+    }
+
     [Fact]
     public void CheckpointBecomesTheRespawnPoint()
     {

@@ -37,11 +37,15 @@ public class OnlineTests : GameTest
         Assert.False(Find<Transform>("Connecting"));
         Assert.Equal(new[] { "Alpha (3/8)" }, RoomButtons);
 
-        // A change adds a button; closing the room removes every button of its name
+        // A change replaces the room's button; closing the room removes it
         Do("remote room Alpha 4 8", "remote room Beta 1 4", "wait 0.1");
-        Assert.Equal(new[] { "Alpha (3/8)", "Alpha (4/8)", "Beta (1/4)" }, RoomButtons);
+        Assert.Equal(new[] { "Alpha (4/8)", "Beta (1/4)" }, RoomButtons);
         Do("remote room Alpha 0 8", "wait 0.1");
         Assert.Equal(new[] { "Beta (1/4)" }, RoomButtons);
+
+        // Back online, the list is the lobby's again: a room that closed meanwhile is gone
+        Do("click Back", "wait 0.1", "remote room Beta 0 4", "remote room Gamma 1 4", "click Play Online", "wait 0.1");
+        Assert.Equal(new[] { "Gamma (1/4)" }, RoomButtons);
     }
 
     [Fact]

@@ -18,8 +18,10 @@ public class PartsTests : GameTest
 
         Assert.Equal('7', vValidator.Validate(ref vText, ref vPos, '7'));
         Assert.Equal(1, vPos);
+        Assert.Equal("7", vText);
         Assert.Equal((char)0, vValidator.Validate(ref vText, ref vPos, 'a'));
         Assert.Equal(1, vPos);
+        Assert.Equal("7", vText);
     }
 
     [Fact]

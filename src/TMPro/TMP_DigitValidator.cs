@@ -12,7 +12,8 @@ namespace TMPro
             // Check for a valid digit.
             if (ch >= 0x30 && ch <= 0x39)
             {
-                // Moves the caret past the accepted digit.
+                // Inserts the digit at the caret and moves the caret past it.
+                text = text.Insert(pos, ch.ToString());
                 pos += 1;
                 return ch;
             }
